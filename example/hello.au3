@@ -1,0 +1,1 @@
+ConsoleWrite("Hello from AutoIt, called with: " & $CmdLineRaw)
