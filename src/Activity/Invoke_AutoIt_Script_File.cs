@@ -122,29 +122,29 @@ namespace App_Invoker.AutoIt
 
             #endregion
 
-            string Executabe = string.Empty;
+            string Executable = string.Empty;
 
             if (x64.Get(context))
             {
-                Executabe = "AutoIt3_x64.exe";
+                Executable = "AutoIt3_x64.exe";
             }
             else
             {
-                Executabe = "AutoIt3.exe";
+                Executable = "AutoIt3.exe";
             }
 
             if (!string.IsNullOrEmpty(AutoItPath.Get(context)))
             {
-                Executabe = AutoItPath.Get(context) + "\\" + Executabe;
+                Executable = AutoItPath.Get(context) + "\\" + Executable;
             }
             else
             {
                 string filePath = new Uri(typeof(Invoke_AutoIt_Script_File).Assembly.Location).LocalPath;
                 string dir = System.IO.Path.GetDirectoryName(filePath);
                 string target_dir = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir, "..\\"));
-                if (System.IO.File.Exists(target_dir + "\\" + Executabe))
+                if (System.IO.File.Exists(target_dir + "\\" + Executable))
                 {             
-                    Executabe = target_dir + "\\" + Executabe;
+                    Executable = target_dir + "\\" + Executable;
                 }
             }
 
@@ -155,7 +155,7 @@ namespace App_Invoker.AutoIt
             }
 
             System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
-            startInfo.FileName = Executabe;
+            startInfo.FileName = Executable;
             if (OutputDebug.Get(context))
             {
                 startInfo.Arguments = "/ErrorStdOut /AutoIt3OutputDebug " + ScriptFile + " " + Arguments.Get(context);
